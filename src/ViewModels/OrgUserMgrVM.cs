@@ -100,10 +100,8 @@ namespace SystemApp.ViewModels
                 if ((selectOrg) != null)
                 {
                     UserCurrent.ORG_ID = selectOrg.ORG_ID;
-                    UserCurrent.Org.ORG_NAME = selectOrg.ORG_NAME;
-                    // Org is replaced with the cached organisation instance for the new ORG_ID.
-                    // The name assigned on the line above is written into the old Org object
-                    // before that replacement happens.
+                    // Org is replaced with the cached organisation instance for the new ORG_ID,
+                    // which carries its name; the old Org object is left as it was.
                     UserCurrent.Org = CacheSvc.LstOrg.OfType<T_ORG>().Where(p => p.ORG_ID == UserCurrent.ORG_ID).FirstOrDefault();
                     RaisePropertyChanged(() => UserCurrent);
                 }

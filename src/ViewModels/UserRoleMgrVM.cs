@@ -203,7 +203,7 @@ namespace SystemApp.ViewModels
                 _svc.OprtUserRole(_userCurrent.USER_ID, _lstUserRole);
                 // The dialog closes right after the asynchronous call is issued, without waiting
                 // for the result.
-                _eventAggregator.GetEvent<CommandEvent>().Publish(new CommandEventPara { CommandName = "CloseUserRole", Target = "OrgMgrVM" });
+                _eventAggregator.GetEvent<CommandEvent>().Publish(new CommandEventPara { CommandName = "CloseUserRole", Target = "OrgUserMgrVM" });
             }
             catch (Exception ex)
             {
@@ -213,7 +213,7 @@ namespace SystemApp.ViewModels
 
         private void MethodCancel()
         {
-            _eventAggregator.GetEvent<CommandEvent>().Publish(new CommandEventPara { CommandName = "CloseUserRole", Target = "OrgMgrVM" });
+            _eventAggregator.GetEvent<CommandEvent>().Publish(new CommandEventPara { CommandName = "CloseUserRole", Target = "OrgUserMgrVM" });
         }
 
         #endregion 命令
