@@ -9,6 +9,7 @@ using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.ServiceModel.DomainServices.Client;
 using System.Text.Json;
 using RIASvc.Web.EntityModel;
@@ -24,6 +25,7 @@ namespace RIASvc.Web
     public sealed class RIADomainService : DomainClient
     {
         private readonly Dictionary<Type, List<Entity>> _tables = new Dictionary<Type, List<Entity>>();
+        private readonly Dictionary<Type, int> _identities = new Dictionary<Type, int>();
         private int _seq;
 
         /// <summary>Starts a server with the seed's data and points this machine's web client at it.</summary>
@@ -74,6 +76,8 @@ namespace RIASvc.Web
                         }
                         Table(type).Add(entity);
                     }
+                    var key = IdentityKey(type);
+                    if (key != null) _identities[type] = Table(type).Max(e => (int)key.GetValue(e, null));
                 }
             }
         }
@@ -88,6 +92,21 @@ namespace RIASvc.Web
         private IEnumerable<T> Rows<T>() where T : Entity
         {
             return Table(typeof(T)).Cast<T>();
+        }
+
+        /// <summary>The one whole-number key of a table whose IDs the server gives, or null.</summary>
+        private static PropertyInfo IdentityKey(Type type)
+        {
+            var keys = type.GetProperties().Where(p => p.IsDefined(typeof(KeyAttribute), true)).ToList();
+            return keys.Count == 1 && keys[0].PropertyType == typeof(int) ? keys[0] : null;
+        }
+
+        /// <summary>The table's next ID: one more than any it gave or was seeded with, so no ID comes twice.</summary>
+        private int NextId(Type type)
+        {
+            int last;
+            _identities.TryGetValue(type, out last);
+            return _identities[type] = last + 1;
         }
 
         private static Entity Copy(Entity entity)
@@ -111,7 +130,7 @@ namespace RIASvc.Web
 
         /// <summary>
         /// Checks the whole change set, then stores it. An added record whose one whole-number key
-        /// is 0 gets the next free number.
+        /// is 0 gets the table's next ID.
         /// </summary>
         public override IList<IDictionary<string, object>> Submit(EntityChangeSet changeSet)
         {
@@ -119,9 +138,9 @@ namespace RIASvc.Web
             var modified = changeSet.ModifiedEntities.Select(Copy).ToList();
             foreach (var entity in added)
             {
-                var keys = entity.GetType().GetProperties().Where(p => p.IsDefined(typeof(KeyAttribute), true)).ToList();
-                if (keys.Count == 1 && keys[0].PropertyType == typeof(int) && (int)keys[0].GetValue(entity, null) == 0)
-                    keys[0].SetValue(entity, Table(entity.GetType()).Select(e => (int)keys[0].GetValue(e, null)).DefaultIfEmpty(0).Max() + 1, null);
+                var key = IdentityKey(entity.GetType());
+                if (key != null && (int)key.GetValue(entity, null) == 0)
+                    key.SetValue(entity, NextId(entity.GetType()), null);
                 if (Find(entity) != null || added.Count(e => e.GetType() == entity.GetType() && Equals(e.GetIdentity(), entity.GetIdentity())) > 1)
                     throw new InvalidOperationException("记录已存在：" + entity);
             }
@@ -190,7 +209,7 @@ namespace RIASvc.Web
         {
             var log = new T_LOGGER
             {
-                LOG_ID = Rows<T_LOGGER>().Select(t => t.LOG_ID).DefaultIfEmpty(0).Max() + 1,
+                LOG_ID = NextId(typeof(T_LOGGER)),
                 USER_ID = userId,
                 OPERATION_NAME = operationName,
                 OPERATION_CONTENT = operationContent,
