@@ -71,5 +71,22 @@ namespace SystemApp.Tests
             Assert.True(vm.IsReadOnly);
             Assert.DoesNotContain(Logged("更新方向值"), l => l.Contains("DIRECTION:01"));
         }
+
+        [Fact]
+        public void ADirectionWhoseKeyIsTakenIsRefusedByTheServerAndLeftOut()
+        {
+            var vm = (DirectionMgrVM)Start().Show<DirectionMgr>().DataContext;
+
+            vm.CommandNew.Execute();
+            var added = vm.CurrentEntity;
+            added.DIRECTION = "01";
+            added.DIRECTION_NAME = "重复";
+            vm.CommandSave.Execute();
+
+            Assert.StartsWith("记录已存在", MessageBox.LastText);
+            Assert.Equal("由东向西", ServerRows<T_DIRECTION>().Single(d => d.DIRECTION == "01").DIRECTION_NAME);
+            Assert.DoesNotContain(added, vm.LstDirection);
+            Assert.Empty(Logged("新增方向值"));
+        }
     }
 }
