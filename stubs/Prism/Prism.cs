@@ -12,19 +12,12 @@ namespace Microsoft.Practices.Prism.Commands
     public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> _execute;
-        private readonly Func<T, bool> _canExecute;
 
-        public DelegateCommand(Action<T> executeMethod) : this(executeMethod, null) { }
-
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
-        {
-            _execute = executeMethod;
-            _canExecute = canExecuteMethod;
-        }
+        public DelegateCommand(Action<T> executeMethod) { _execute = executeMethod; }
 
         public event EventHandler CanExecuteChanged;
 
-        public bool CanExecute(T parameter) { return _canExecute == null || _canExecute(parameter); }
+        public bool CanExecute(T parameter) { return true; }
         public void Execute(T parameter) { _execute(parameter); }
         bool ICommand.CanExecute(object parameter) { return CanExecute((T)parameter); }
         void ICommand.Execute(object parameter) { Execute((T)parameter); }
@@ -130,11 +123,9 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
             : base(typeof(Microsoft.Practices.Prism.Modularity.IModule))
         {
             ModuleName = moduleName;
-            ModuleType = moduleType;
         }
 
         public string ModuleName { get; private set; }
-        public Type ModuleType { get; private set; }
     }
 }
 

@@ -29,9 +29,7 @@ namespace System.ServiceModel.DomainServices.Client
         /// <summary>The server that answers at the service's address on this machine.</summary>
         public static DomainClient Host;
 
-        public WebDomainClient(Uri serviceUri) { ServiceUri = serviceUri; }
-
-        public Uri ServiceUri { get; private set; }
+        public WebDomainClient(Uri serviceUri) { }
 
         private static DomainClient Server
         {
@@ -133,7 +131,6 @@ namespace System.ServiceModel.DomainServices.Client
     {
         public Exception Error { get; internal set; }
         public bool HasError { get { return Error != null; } }
-        public object UserState { get; internal set; }
     }
 
     public sealed class LoadOperation<T> : OperationBase where T : Entity
@@ -148,7 +145,6 @@ namespace System.ServiceModel.DomainServices.Client
 
     public sealed class InvokeOperation<T> : OperationBase
     {
-        public string OperationName { get; internal set; }
         public T Value { get; internal set; }
     }
 
@@ -193,7 +189,7 @@ namespace System.ServiceModel.DomainServices.Client
         /// <summary>Loaded rows join the context; a row it holds already takes the server's values unless it has pending changes.</summary>
         public LoadOperation<T> Load<T>(EntityQuery<T> query, Action<LoadOperation<T>> callback, object userState) where T : Entity
         {
-            var op = new LoadOperation<T> { UserState = userState, Entities = new T[0] };
+            var op = new LoadOperation<T> { Entities = new T[0] };
             Set(ref _isLoading, true, "IsLoading");
             try
             {
@@ -229,7 +225,7 @@ namespace System.ServiceModel.DomainServices.Client
                 Tracked.Where(e => e.EntityState == EntityState.New).ToList(),
                 Tracked.Where(e => e.EntityState == EntityState.Modified).ToList(),
                 Tracked.Where(e => e.EntityState == EntityState.Deleted).ToList());
-            var op = new SubmitOperation { ChangeSet = changes, UserState = userState };
+            var op = new SubmitOperation { ChangeSet = changes };
             Set(ref _isSubmitting, true, "IsSubmitting");
             try
             {
@@ -262,7 +258,7 @@ namespace System.ServiceModel.DomainServices.Client
 
         protected InvokeOperation<T> InvokeOperation<T>(string operationName, IDictionary<string, object> parameters, Action<InvokeOperation<T>> callback, object userState)
         {
-            var op = new InvokeOperation<T> { OperationName = operationName, UserState = userState };
+            var op = new InvokeOperation<T>();
             try
             {
                 op.Value = (T)DomainClient.Invoke(operationName, parameters);

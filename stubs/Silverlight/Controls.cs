@@ -140,7 +140,6 @@ namespace System.Windows.Controls
     {
         public object Title { get; set; }
         public bool IsOpen { get; private set; }
-        public event EventHandler Closed;
 
         public void Show()
         {
@@ -151,7 +150,6 @@ namespace System.Windows.Controls
         public void Close()
         {
             IsOpen = false;
-            if (Closed != null) Closed(this, EventArgs.Empty);
         }
     }
 
