@@ -239,11 +239,7 @@ namespace System.ServiceModel.DomainServices.Client
                         kept[i].AcceptChanges();
                     }
                     foreach (var removed in changes.RemovedEntities)
-                    {
-                        Tracked.Remove(removed);
-                        removed.Context = null;
-                        removed.EntityState = EntityState.Detached;
-                    }
+                        Detach(removed);
                 }
             }
             catch (Exception ex)
@@ -277,11 +273,7 @@ namespace System.ServiceModel.DomainServices.Client
             foreach (var e in Tracked.ToList())
             {
                 if (e.EntityState == EntityState.New)
-                {
-                    Tracked.Remove(e);
-                    e.Context = null;
-                    e.EntityState = EntityState.Detached;
-                }
+                    Detach(e);
                 else
                     e.Reject();
             }
@@ -290,29 +282,26 @@ namespace System.ServiceModel.DomainServices.Client
 
         internal void Add(Entity entity)
         {
-            if (entity.Context == this && entity.EntityState == EntityState.Deleted)
-                entity.Reject();
-            else if (entity.Context == null)
-            {
-                entity.Context = this;
-                entity.EntityState = EntityState.New;
-                Tracked.Add(entity);
-            }
+            entity.Context = this;
+            entity.EntityState = EntityState.New;
+            Tracked.Add(entity);
             UpdateHasChanges();
         }
 
         internal void Remove(Entity entity)
         {
-            if (entity.Context != this) throw new InvalidOperationException("The entity is not in this entity set.");
             if (entity.EntityState == EntityState.New)
-            {
-                Tracked.Remove(entity);
-                entity.Context = null;
-                entity.EntityState = EntityState.Detached;
-            }
+                Detach(entity);
             else
                 entity.EntityState = EntityState.Deleted;
             UpdateHasChanges();
+        }
+
+        private void Detach(Entity entity)
+        {
+            Tracked.Remove(entity);
+            entity.Context = null;
+            entity.EntityState = EntityState.Detached;
         }
 
         internal void UpdateHasChanges()
