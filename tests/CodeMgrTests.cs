@@ -18,6 +18,7 @@ namespace SystemApp.Tests
 
             vm.CodeTypeCurrent = vm.LstCodeType.Single(t => t.CODE_TYPE == "VIO_TYPE");
             Assert.Equal(new[] { "1", "2", "3" }, vm.LstCode2.Select(c => c.CODE_NO));
+            Assert.Same(vm.LstCode2[0], vm.CodeCurrent);
 
             vm.CommandNew.Execute();
             Assert.False(vm.IsReadOnly);

@@ -316,11 +316,10 @@ namespace SystemApp.ViewModels
                 {
                     _lstcode2 = value;
 
-                    // Replacing the filtered list selects the first item of the full list LstCode,
-                    // not of the new filtered list.
-                    if (LstCode != null && LstCode.Count() >= 1)
+                    // Replacing the filtered list selects its first item.
+                    if (LstCode2 != null && LstCode2.Count() >= 1)
                     {
-                        var ie = LstCode.GetEnumerator();
+                        var ie = LstCode2.GetEnumerator();
                         ie.MoveNext();
                         CodeCurrent = ie.Current;
                     }
