@@ -77,6 +77,20 @@ namespace SystemApp.Tests
         }
 
         [Fact]
+        public void ANewUserWithoutAnOrgIsRefusedWithTheMessage()
+        {
+            var vm = (OrgUserMgrVM)Start().Show<OrgUserMgr>().DataContext;
+
+            vm.CommandNewUser.Execute();
+            vm.UserCurrent.USER_ID = "sunqi";
+            vm.UserCurrent.USER_NAME = "孙七";
+            vm.CommandSaveUser.Execute();
+
+            Assert.Equal("操作出错:请选择所属机构", MessageBox.LastText);
+            Assert.DoesNotContain(ServerRows<T_USER>(), u => u.USER_ID == "sunqi");
+        }
+
+        [Fact]
         public void TheSignedInUserCanNotBeDeletedMovedOrGivenRoles()
         {
             var vm = (OrgUserMgrVM)Start().Show<OrgUserMgr>().DataContext;

@@ -142,7 +142,7 @@ namespace RIASvc.Web.EntityModel
         public string USER_ID { get { return GetValue<string>(); } set { SetValue(value); } }
         [DataMember, Required(ErrorMessage = "姓名不能为空")]
         public string USER_NAME { get { return GetValue<string>(); } set { SetValue(value); } }
-        [DataMember]
+        [DataMember, Range(1, int.MaxValue, ErrorMessage = "请选择所属机构")]
         public int ORG_ID { get { return GetValue<int>(); } set { SetValue(value); } }
 
         /// <summary>The user's org, filled when users load.</summary>
