@@ -54,7 +54,6 @@ namespace SystemApp.Tests
             var view = Start().Show<ActionCodeMgr>();
             var vm = (ActionCodeMgrVM)view.DataContext;
             var grid = (DataGrid)view.FindName("actionCodeDataGrid");
-            grid.ItemsSource = vm.LstActionCode;
             var header = (CheckBox)grid.Columns[0].Header;
             CheckBox Box(T_ACTION_CODE row) { return (CheckBox)grid.Columns[0].GetCellContent(row).FindName("cbChoice"); }
 

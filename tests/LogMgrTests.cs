@@ -56,7 +56,6 @@ namespace SystemApp.Tests
             Assert.Equal(5, vm.LstLog.Count);
             Assert.Contains("LOG_ID:6", Assert.Single(Logged("删除操作日志")));
 
-            grid.ItemsSource = vm.LstLog;
             Click(tickAll);
             Assert.All(vm.LstLog, row => Assert.True(Box(grid, row).IsChecked));
             vm.CommandDeleteSelect.Execute();
@@ -93,7 +92,6 @@ namespace SystemApp.Tests
             DataGrid grid;
             CheckBox tickAll;
             var vm = Open(out grid, out tickAll);
-            grid.ItemsSource = vm.LstLog;
             Box(grid, vm.LstLog[0]).IsChecked = true;
             Box(grid, vm.LstLog[2]).IsChecked = true;
 

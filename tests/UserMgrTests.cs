@@ -23,13 +23,7 @@ namespace SystemApp.Tests
         [Fact]
         public void AUserIsPutInAnOrgAndGivenRoles()
         {
-            var shell = Start();
-            var roleView = shell.Container.GetExportedValue<UserRoleMgr>();
-            var roles = (UserRoleMgrVM)roleView.DataContext;
-            var grid = (DataGrid)roleView.FindName("dataGrid");
-            grid.ItemsSource = roles.LstRole;
-            CheckBox Box(int roleId) { return (CheckBox)grid.Columns[0].GetCellContent(roles.LstRole.Single(r => r.ROLE_ID == roleId)).FindName("cbChoice"); }
-            var vm = (OrgUserMgrVM)shell.Show<OrgUserMgr>().DataContext;
+            var vm = (OrgUserMgrVM)Start().Show<OrgUserMgr>().DataContext;
 
             vm.CommandNewUser.Execute();
             Assert.Equal("Visible", vm.TabUser);
@@ -55,6 +49,10 @@ namespace SystemApp.Tests
 
             vm.CommandRole.Execute();
             Assert.True(vm.OpWindow.IsOpen);
+            var roleView = (UserRoleMgr)vm.OpWindow.Content;
+            var roles = (UserRoleMgrVM)roleView.DataContext;
+            var grid = (DataGrid)roleView.FindName("dataGrid");
+            CheckBox Box(int roleId) { return (CheckBox)grid.Columns[0].GetCellContent(roles.LstRole.Single(r => r.ROLE_ID == roleId)).FindName("cbChoice"); }
             Assert.False(Box(1).IsChecked);
             Assert.False(Box(2).IsChecked);
             Box(2).IsChecked = true;

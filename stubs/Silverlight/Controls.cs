@@ -1,6 +1,6 @@
 // Stand-in for the Silverlight 5 runtime (System.Windows, System.Windows.Controls): a plain element
 // tree. Controls hold their properties, children and items; nothing is drawn and no binding is
-// evaluated. A ContentControl raises Loaded on the element it shows and Unloaded on the one it
+// evaluated, but for a DataGrid's ItemsSource="{Binding X}". A ContentControl raises Loaded on the element it shows and Unloaded on the one it
 // replaces, as the runtime does when a region or a window shows a view.
 using System;
 using System.Collections;
@@ -293,8 +293,25 @@ namespace System.Windows.Controls
 
     public class DataGrid : Control
     {
+        private IEnumerable _itemsSource;
         public DataGrid() { Columns = new ObservableCollection<DataGridColumn>(); }
-        public IEnumerable ItemsSource { get; set; }
+
+        /// <summary>The member named by the XAML's ItemsSource="{Binding X}", until code sets ItemsSource.</summary>
+        internal string ItemsSourcePath;
+
+        /// <summary>Set by code, or else read at each use from the DataContext the grid inherits.</summary>
+        public IEnumerable ItemsSource
+        {
+            get
+            {
+                if (ItemsSourcePath == null) return _itemsSource;
+                DependencyObject up = this;
+                while (up is FrameworkElement && ((FrameworkElement)up).DataContext == null) up = ((FrameworkElement)up).Parent;
+                var context = up is FrameworkElement ? ((FrameworkElement)up).DataContext : null;
+                return context == null ? null : (IEnumerable)context.GetType().GetProperty(ItemsSourcePath).GetValue(context, null);
+            }
+            set { _itemsSource = value; ItemsSourcePath = null; }
+        }
         public object SelectedItem { get; set; }
         public ObservableCollection<DataGridColumn> Columns { get; private set; }
     }

@@ -1,10 +1,12 @@
 // Stand-in for the Silverlight 5 runtime's XAML loading (Application.LoadComponent, DataTemplate).
 // It builds the elements this stand-in knows from the XAML kept in the view's assembly, with their
 // names; an element it does not know passes its children on to the nearest one it knows. Event
-// attributes (Click="SelectAll") are hooked to the view's method. Bindings are not evaluated.
+// attributes (Click="SelectAll") are hooked to the view's method. Bindings are not evaluated, but
+// for a DataGrid's ItemsSource="{Binding X}", which reads X of the grid's DataContext.
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Xml.Linq;
 
@@ -52,6 +54,8 @@ namespace System.Windows
             }
             var fe = made as FrameworkElement;
             if (fe != null) fe.Name = (string)element.Attribute(X + "Name") ?? "";
+            var source = Regex.Match((string)element.Attribute("ItemsSource") ?? "", @"^\{Binding\s+(\w+)");
+            if (made is DataGrid && source.Success) ((DataGrid)made).ItemsSourcePath = source.Groups[1].Value;
             if (view != null)
             {
                 foreach (var attribute in element.Attributes())
