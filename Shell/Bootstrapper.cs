@@ -31,8 +31,8 @@ namespace Shell
         /// <summary>The shell's RegionMain: it shows one view at a time.</summary>
         public ContentControl Region { get; private set; }
 
-        /// <summary>Starts the system; with a module's name, only that module is initialized.</summary>
-        public void Run(string moduleName = null)
+        /// <summary>Starts the system and initializes every module.</summary>
+        public void Run()
         {
             RIADomainService.Start();
             SignIn("admin");
@@ -43,18 +43,13 @@ namespace Shell
                 new AssemblyCatalog(typeof(SystemLib.Services.BaseSvc).Assembly)));
             RegionManager = new RegionManager();
             Region = new ContentControl();
-            var eventAggregator = new EventAggregator();
-            EventAggregatorRepository.EventAggregator = eventAggregator;
+            EventAggregatorRepository.EventAggregator = new EventAggregator();
             var batch = new CompositionBatch();
             batch.AddExportedValue<IRegionManager>(RegionManager);
-            batch.AddExportedValue<IEventAggregator>(eventAggregator);
             Container.Compose(batch);
 
-            foreach (var module in Container.GetExports<IModule, IDictionary<string, object>>())
-            {
-                if (moduleName == null || moduleName == (string)module.Metadata["ModuleName"])
-                    module.Value.Initialize();
-            }
+            foreach (var module in Container.GetExportedValues<IModule>())
+                module.Initialize();
         }
 
         /// <summary>The login's stand-in: the user as the server holds it becomes the signed-in user.</summary>

@@ -24,16 +24,6 @@ namespace SystemApp.Tests
             Assert.All(views, v => Assert.NotNull(v.Model));
         }
 
-        [Fact]
-        public void OneModuleNamedAtTheStartIsTheOnlyOneShown()
-        {
-            var shell = new Shell.Bootstrapper();
-            shell.Run("SystemApp.ModuleDirection");
-
-            var view = Assert.Single(shell.ShowViews());
-            Assert.Equal(4, ((DirectionMgrVM)view.DataContext).LstDirection.Count);
-        }
-
         /// <summary>
         /// Each binding of a view names a member of its view model, or, inside a grid's columns and
         /// a list's display paths, of the rows the grid or list shows.

@@ -18,7 +18,7 @@ namespace RIASvc.Web
 
         public EntityQuery<T> GetQuery<T>() where T : Entity
         {
-            return CreateQuery<T>("Get" + typeof(T).Name, null);
+            return CreateQuery<T>("Get" + typeof(T).Name);
         }
 
         public InvokeOperation<int> GetSeq(Action<InvokeOperation<int>> callback, object userState)

@@ -3,7 +3,6 @@
 // completes at once; its callback runs before the call returns. The context talks to its server
 // through a DomainClient; WebDomainClient reaches the server that WebDomainClient.Host names.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -47,14 +46,12 @@ namespace System.ServiceModel.DomainServices.Client
 
     public abstract class EntityQuery
     {
-        internal EntityQuery(string queryName, IDictionary<string, object> parameters)
+        internal EntityQuery(string queryName)
         {
             QueryName = queryName;
-            Parameters = parameters ?? new Dictionary<string, object>();
         }
 
         public string QueryName { get; private set; }
-        public IDictionary<string, object> Parameters { get; private set; }
         public abstract Type EntityType { get; }
 
         /// <summary>Narrows, sorts and pages the server's rows as the client composed the query.</summary>
@@ -65,8 +62,8 @@ namespace System.ServiceModel.DomainServices.Client
     {
         private readonly Func<IQueryable<T>, IQueryable<T>> _compose;
 
-        internal EntityQuery(string queryName, IDictionary<string, object> parameters, Func<IQueryable<T>, IQueryable<T>> compose)
-            : base(queryName, parameters)
+        internal EntityQuery(string queryName, Func<IQueryable<T>, IQueryable<T>> compose)
+            : base(queryName)
         {
             _compose = compose;
         }
@@ -80,7 +77,7 @@ namespace System.ServiceModel.DomainServices.Client
 
         internal EntityQuery<T> Then(Func<IQueryable<T>, IQueryable<T>> next)
         {
-            return new EntityQuery<T>(QueryName, Parameters, q => next(_compose(q)));
+            return new EntityQuery<T>(QueryName, q => next(_compose(q)));
         }
     }
 
@@ -149,20 +146,13 @@ namespace System.ServiceModel.DomainServices.Client
     }
 
     /// <summary>The live entities of one type in a context.</summary>
-    public sealed class EntitySet<T> : IEnumerable<T> where T : Entity
+    public sealed class EntitySet<T> where T : Entity
     {
         private readonly DomainContext _context;
         internal EntitySet(DomainContext context) { _context = context; }
 
         public void Add(T entity) { _context.Add(entity); }
         public void Remove(T entity) { _context.Remove(entity); }
-
-        public IEnumerator<T> GetEnumerator()
-        {
-            return _context.Tracked.OfType<T>().Where(e => e.EntityState != EntityState.Deleted).GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public abstract class DomainContext : INotifyPropertyChanged
@@ -181,9 +171,9 @@ namespace System.ServiceModel.DomainServices.Client
 
         public EntitySet<T> GetEntitySet<T>() where T : Entity { return new EntitySet<T>(this); }
 
-        protected EntityQuery<T> CreateQuery<T>(string queryName, IDictionary<string, object> parameters) where T : Entity
+        protected EntityQuery<T> CreateQuery<T>(string queryName) where T : Entity
         {
-            return new EntityQuery<T>(queryName, parameters, q => q);
+            return new EntityQuery<T>(queryName, q => q);
         }
 
         /// <summary>Loaded rows join the context; a row it holds already takes the server's values unless it has pending changes.</summary>

@@ -3,7 +3,6 @@
 // modified and keeps its original values; RejectChanges gives them back.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -12,15 +11,13 @@ namespace System.ServiceModel.DomainServices.Client
 {
     public enum EntityState { Detached, Unmodified, Modified, New, Deleted }
 
-    public abstract class Entity : INotifyPropertyChanged
+    public abstract class Entity
     {
         private Dictionary<string, object> _values = new Dictionary<string, object>();
         private Dictionary<string, object> _original;
         internal DomainContext Context;
 
         public EntityState EntityState { get; internal set; }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         protected T GetValue<T>([CallerMemberName] string propertyName = null)
         {
@@ -38,13 +35,7 @@ namespace System.ServiceModel.DomainServices.Client
                 EntityState = EntityState.Modified;
             }
             _values[propertyName] = value;
-            RaisePropertyChanged(propertyName);
             if (Context != null) Context.UpdateHasChanges();
-        }
-
-        protected void RaisePropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>The values of the entity's data members.</summary>
@@ -57,10 +48,7 @@ namespace System.ServiceModel.DomainServices.Client
         public void ApplyState(IDictionary<string, object> state)
         {
             foreach (var pair in state)
-            {
                 _values[pair.Key] = pair.Value;
-                RaisePropertyChanged(pair.Key);
-            }
         }
 
         /// <summary>The values of the members marked [Key], which tell one record from another.</summary>
@@ -81,10 +69,8 @@ namespace System.ServiceModel.DomainServices.Client
         {
             if (_original != null)
             {
-                var changed = _values.Keys.Union(_original.Keys).ToList();
                 _values = _original;
                 _original = null;
-                foreach (var name in changed) RaisePropertyChanged(name);
             }
             EntityState = EntityState.Unmodified;
         }
