@@ -1,7 +1,8 @@
 // Stand-in for the Silverlight 5 runtime (System.Windows, System.Windows.Controls): a plain element
 // tree. Controls hold their properties, children and items; nothing is drawn and no binding is
-// evaluated, but for a DataGrid's ItemsSource="{Binding X}". A ContentControl raises Loaded on the element it shows and Unloaded on the one it
-// replaces, as the runtime does when a region or a window shows a view.
+// evaluated, but for a DataGrid's ItemsSource="{Binding X}". A ContentControl raises Loaded on the
+// element it shows and Unloaded on the one it replaces, as the runtime does when a region or a
+// window shows a view.
 using System;
 using System.Collections;
 using System.Collections.Generic;
