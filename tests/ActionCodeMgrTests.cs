@@ -49,6 +49,22 @@ namespace SystemApp.Tests
         }
 
         [Fact]
+        public void ASaveThatEndsAfterTheScreenIsLeftIsStillLogged()
+        {
+            var shell = Start();
+            var vm = (ActionCodeMgrVM)shell.Show<ActionCodeMgr>().DataContext;
+            vm.CommandNew.Execute();
+            vm.ActionCodeCurrent.VIO_ACTION_CODE = "1344";
+            vm.ActionCodeCurrent.VIO_ACTION_NAME = "机动车违反禁令标志指示的";
+            shell.Region.Content = null;
+
+            vm.CommandSave.Execute();
+
+            Assert.Contains(ServerRows<T_ACTION_CODE>(), a => a.VIO_ACTION_CODE == "1344");
+            Assert.Single(Logged("新增违法代码"));
+        }
+
+        [Fact]
         public void TheHeaderBoxTicksAndClearsEveryRow()
         {
             var view = Start().Show<ActionCodeMgr>();

@@ -66,5 +66,38 @@ namespace SystemApp.Tests
             Assert.Equal(0, vm.CodeCurrent.CODE_ID);
             Assert.Equal(15, ServerRows<T_CODE>().Count);
         }
+
+        [Fact]
+        public void ACodeSavedBeforeATypeIsPickedOrUnderAnotherTypeIsListedOnlyUnderItsOwn()
+        {
+            var vm = (CodeMgrVM)Start().Show<CodeMgr>().DataContext;
+            void Add(string no, string name)
+            {
+                vm.CommandNew.Execute();
+                vm.CodeCurrent.CODE_TYPE = "VIO_TYPE";
+                vm.CodeCurrent.CODE_NO = no;
+                vm.CodeCurrent.CODE_NAME = name;
+                vm.CommandSave.Execute();
+                Assert.Contains(vm.CodeCurrent, vm.LstCode);
+                Assert.Contains(ServerRows<T_CODE>(), c => c.CODE_NAME == name);
+            }
+
+            Add("4", "逆行");
+            vm.CodeTypeCurrent = vm.LstCodeType.Single(t => t.CODE_TYPE == "FORCE_TYPE");
+            Add("5", "压线");
+            Assert.DoesNotContain(vm.CodeCurrent, vm.LstCode2);
+        }
+
+        [Fact]
+        public void AFailedLoadIsShownAndPickingATypeThenListsNothing()
+        {
+            var shell = Start();
+            CodeMgrVM vm = null;
+            ServerDown(() => vm = (CodeMgrVM)shell.Show<CodeMgr>().DataContext);
+            Assert.Equal("No server is running.", MessageBox.LastText);
+
+            vm.CodeTypeCurrent = vm.LstCodeType[0];
+            Assert.Null(vm.LstCode2);
+        }
     }
 }

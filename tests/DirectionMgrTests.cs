@@ -87,6 +87,26 @@ namespace SystemApp.Tests
             Assert.Equal("由东向西", ServerRows<T_DIRECTION>().Single(d => d.DIRECTION == "01").DIRECTION_NAME);
             Assert.DoesNotContain(added, vm.LstDirection);
             Assert.Empty(Logged("新增方向值"));
+
+            Assert.False(vm.IsReadOnly);
+            added.DIRECTION = "05";
+            vm.CommandSave.Execute();
+            Assert.Equal("重复", ServerRows<T_DIRECTION>().Single(d => d.DIRECTION == "05").DIRECTION_NAME);
+            Assert.Contains(added, vm.LstDirection);
+        }
+
+        [Fact]
+        public void ADeleteThatEndsAfterTheScreenIsLeftIsStillLogged()
+        {
+            var shell = Start();
+            var vm = (DirectionMgrVM)shell.Show<DirectionMgr>().DataContext;
+            vm.CurrentEntity = vm.LstDirection[3];
+            shell.Region.Content = null;
+
+            vm.CommandDelete.Execute();
+
+            Assert.DoesNotContain(ServerRows<T_DIRECTION>(), d => d.DIRECTION == "04");
+            Assert.Single(Logged("删除方向值"));
         }
     }
 }

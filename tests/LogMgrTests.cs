@@ -34,6 +34,7 @@ namespace SystemApp.Tests
             CheckBox tickAll;
             var vm = Open(out grid, out tickAll);
             Assert.Equal(new[] { 6, 5, 4, 3 }, vm.LstLog.Select(l => l.LOG_ID));
+            Assert.Equal(1, vm.QueryParams.CurrentPage);
 
             vm.QueryParams.TimeStart = DateTime.Now.AddDays(-6);
             vm.CommandQuery.Execute();
@@ -100,6 +101,20 @@ namespace SystemApp.Tests
             Assert.Equal(new[] { 5, 3 }, vm.LstLog.Select(l => l.LOG_ID));
             Assert.Equal(new[] { 1, 2, 3, 5 }, ServerRows<T_LOGGER>().Select(l => l.LOG_ID).Where(id => id <= 6));
             Assert.Equal("批量删除的操作日志条数为：2", Assert.Single(Logged("批量删除操作日志")));
+        }
+
+        [Fact]
+        public void ADeleteThatEndsAfterTheScreenIsLeftIsStillLogged()
+        {
+            var shell = Start();
+            var vm = (LogMgrVM)shell.Show<LogMgr>().DataContext;
+            vm.CurrentEntity = vm.LstLog[0];
+            shell.Region.Content = null;
+
+            vm.CommandDelete.Execute();
+
+            Assert.DoesNotContain(ServerRows<T_LOGGER>(), l => l.LOG_ID == 6);
+            Assert.Contains("LOG_ID:6", Assert.Single(Logged("删除操作日志")));
         }
 
         [Fact]

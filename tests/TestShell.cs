@@ -42,6 +42,15 @@ namespace SystemApp.Tests
             return ServerRows<T_LOGGER>().Where(l => l.OPERATION_NAME == operationName).Select(l => l.OPERATION_CONTENT).ToList();
         }
 
+        /// <summary>Runs the step while the server can't be reached.</summary>
+        public static void ServerDown(System.Action step)
+        {
+            var server = WebDomainClient.Host;
+            WebDomainClient.Host = null;
+            try { step(); }
+            finally { WebDomainClient.Host = server; }
+        }
+
         /// <summary>Clicks a button or box as the user does.</summary>
         public static void Click(ButtonBase button)
         {

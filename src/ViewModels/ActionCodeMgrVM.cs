@@ -30,6 +30,7 @@ namespace SystemApp.ViewModels
         IActionCodeSvc _svc = null;
         IEventAggregator _eventAggregator = null;
         SequenceSvc _sequenceSvc = null;
+        T_ACTION_CODE _actionCodeSeq = null;
 
         [ImportingConstructor]
         public ActionCodeMgrVM(IActionCodeSvc svc)
@@ -44,13 +45,15 @@ namespace SystemApp.ViewModels
 
         private void _sequenceSvc_GetSeqComplete(InvokeOperation<int> e)
         {
+            _sequenceSvc = null;
             // When the sequence call fails, the id falls back to the current time as MMddHHmmss,
             // e.g. 3 Jul 14:05:09 gives 703140509, which still fits in an int. Two saves in the
-            // same second would get the same id.
+            // same second would get the same id. The id goes to the code the request was made
+            // for, even if another row has been selected since.
             if (e.HasError)
-                ActionCodeCurrent.VIO_ACTION_ID = Convert.ToInt32(DateTime.Now.ToString("MMddHHmmss"));
+                _actionCodeSeq.VIO_ACTION_ID = Convert.ToInt32(DateTime.Now.ToString("MMddHHmmss"));
             else
-                ActionCodeCurrent.VIO_ACTION_ID = e.Value;
+                _actionCodeSeq.VIO_ACTION_ID = e.Value;
             // The save starts only here, after the id is set, so a new code is never submitted
             // with id 0.
             this._svc.SaveChangesAsync();
@@ -81,8 +84,8 @@ namespace SystemApp.ViewModels
                 {
                     var p = e.SubmitOp.ChangeSet.AddedEntities[0] as T_ACTION_CODE;
                     // The Contains check keeps the code from being added twice, but the log entry
-                    // is written either way.
-                    if (p != null && !LstActionCode.Contains(p))
+                    // is written either way. The list is gone once the screen is left.
+                    if (p != null && LstActionCode != null && !LstActionCode.Contains(p))
                     {
                         this.LstActionCode.Add(p);
                         ActionCodeCurrent = p;
@@ -96,14 +99,14 @@ namespace SystemApp.ViewModels
                 {
                     var p = e.SubmitOp.ChangeSet.ModifiedEntities[0] as T_ACTION_CODE;
                     // An update is logged only if the entity is still in the displayed list.
-                    if (p != null && LstActionCode.Contains(p)) this._svc.AddOprtLog("更新违法代码", "更新的违法代码内容为：" + p.ToString());
+                    if (p != null && LstActionCode != null && LstActionCode.Contains(p)) this._svc.AddOprtLog("更新违法代码", "更新的违法代码内容为：" + p.ToString());
 
                     IsReadOnly = true;
                 }
                 if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
                 {
                     var p = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_ACTION_CODE;
-                    if (p != null && LstActionCode.Contains(p))
+                    if (p != null && LstActionCode != null && LstActionCode.Contains(p))
                     {
                         this.LstActionCode.Remove(p);
                     }
@@ -231,15 +234,15 @@ namespace SystemApp.ViewModels
                 // save continues in _sequenceSvc_GetSeqComplete.
                 if (ActionCodeCurrent.VIO_ACTION_ID == 0)
                 {
+                    // While a request is pending, another save starts none. The callback clears
+                    // the field, so the next new code creates its own SequenceSvc.
                     if (_sequenceSvc == null)
                     {
+                        _actionCodeSeq = ActionCodeCurrent;
                         _sequenceSvc = new SequenceSvc();
                         _sequenceSvc.GetSeqComplete += _sequenceSvc_GetSeqComplete;
                         _sequenceSvc.GetSeq();
                     }
-                    // The field is cleared straight away, so each new save creates its own
-                    // SequenceSvc. Only the event subscription keeps the pending one alive.
-                    _sequenceSvc = null;
                 }
                 else
                     _svc.SaveChangesAsync();

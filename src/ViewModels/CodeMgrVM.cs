@@ -26,6 +26,7 @@ namespace SystemApp.ViewModels
         private ObservableCollection<T_CODE> _lstcode2;
         private T_CODE_TYPE _codeTypeCurrent;
         private T_CODE _codeCurrent;
+        private T_CODE _codeSeq;
 
         private DelegateCommand _commandNew = null;
         private DelegateCommand _commandModify = null;
@@ -48,9 +49,11 @@ namespace SystemApp.ViewModels
 
         private void svc_GetCodeComplete(object sender, EntityResultsArgs<T_CODE> e)
         {
-            // On a failed load the previous list stays in place and no message is shown.
+            // On a failed load the previous list stays in place and the error is shown.
             if (!e.HasError)
                 LstCode = new ObservableCollection<T_CODE>(e.Results.OrderBy(g => g.CODE_TYPE));
+            else
+                System.Windows.MessageBox.Show(e.Error.Message, "加载出错", System.Windows.MessageBoxButton.OK);
         }
         private void svc_SaveChangesComplete(object sender, SubmitOperationEventArgs e)
         {
@@ -60,19 +63,20 @@ namespace SystemApp.ViewModels
             }
             else
             {
-                // Only the first entity of each change set is handled, and added entities win over
-                // modified and removed ones in the same submit.
+                // Only the first entity of each change set is handled; added entities win over
+                // modified ones, and removed ones are handled as well.
                 if (e.SubmitOp.ChangeSet.AddedEntities.Count > 0)
                 {
                     //保存之后的操作
                     //如果是新增加需要返回id并刷新到datagrid
                     var add = e.SubmitOp.ChangeSet.AddedEntities[0] as T_CODE;
                     // Contains guards against adding the same entity twice if this submit result
-                    // is seen again.
-                    if (add != null && !LstCode.Contains(add))
+                    // is seen again; the lists are gone once the screen is left. The shown list
+                    // takes only a code of the picked type.
+                    if (add != null && LstCode != null && !LstCode.Contains(add))
                     {
                         LstCode.Add(add); 
-                        LstCode2.Add(add);
+                        if (LstCode2 != null && add.CODE_TYPE == CodeTypeCurrent.CODE_TYPE) LstCode2.Add(add);
                         CodeCurrent = add;
                     }
 
@@ -89,15 +93,15 @@ namespace SystemApp.ViewModels
                     if (modify != null) _svc.AddOprtLog("更新代码值", "更新的代码内容为：" + modify.ToString());
                     IsReadOnly = true;
                 }
-                else if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
+                if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
                 {
                     // A removed entity is dropped from both the full list and the filtered list so
                     // the grid and the cache stay in step.
                     var del = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_CODE;
-                    if (del != null && LstCode.Contains(del))
+                    if (del != null && LstCode != null && LstCode.Contains(del))
                     {
                         LstCode.Remove(del); 
-                        LstCode2.Remove(del);
+                        if (LstCode2 != null) LstCode2.Remove(del);
                     }
                     //操作日志记录
                     if (del != null) _svc.AddOprtLog("删除代码值", "删除的代码内容为：" + del.ToString());
@@ -162,16 +166,15 @@ namespace SystemApp.ViewModels
                 // be saved.
                 if (CodeCurrent.CODE_ID == 0)
                 {
+                    // While a sequence request is pending, another save starts none; the callback
+                    // clears the field, so the next new code builds a fresh sequence service.
                     if (_sequenceSvc == null)
                     {
+                        _codeSeq = CodeCurrent;
                         _sequenceSvc = new SequenceSvc();
                         _sequenceSvc.GetSeqComplete += new Action<System.ServiceModel.DomainServices.Client.InvokeOperation<int>>(_sequenceSvc_GetSeqComplete);
                         _sequenceSvc.GetSeq();
                     }
-
-                    // The field is cleared right after the request starts, so each new save builds
-                    // a fresh sequence service; the pending callback still saves the code.
-                    _sequenceSvc = null;
                 }
                 else
                     _svc.SaveChangesAsync();
@@ -184,16 +187,18 @@ namespace SystemApp.ViewModels
 
         /// <summary>
         /// The save is delayed until this callback so that the new code carries its CODE_ID when
-        /// submitted.
+        /// submitted. The ID goes to the code the request was made for, even if another row has
+        /// been selected since.
         /// </summary>
         private void _sequenceSvc_GetSeqComplete(System.ServiceModel.DomainServices.Client.InvokeOperation<int> e)
         {
+            _sequenceSvc = null;
             // If the sequence call fails, the ID comes from the clock as month, day, hour, minute,
             // second; 3 May 14:05:09 gives 0503140509, or 503140509, which fits in an int.
             if (e.HasError)
-                CodeCurrent.CODE_ID = Convert.ToInt32(DateTime.Now.ToString("MMddHHmmss"));
+                _codeSeq.CODE_ID = Convert.ToInt32(DateTime.Now.ToString("MMddHHmmss"));
             else
-                CodeCurrent.CODE_ID = e.Value;
+                _codeSeq.CODE_ID = e.Value;
 
             // The save must come after CODE_ID is set, or a zero ID would be submitted.
             _svc.SaveChangesAsync();
@@ -340,10 +345,10 @@ namespace SystemApp.ViewModels
                 if (!ReferenceEquals(_codeTypeCurrent, value))
                 {
                     _codeTypeCurrent = value;
-                    if (_codeTypeCurrent != null)
+                    // Before the codes have loaded, or after a failed load, there is nothing to
+                    // list.
+                    if (_codeTypeCurrent != null && LstCode != null)
                     {
-                        // LstCode must already be loaded here; selecting a type before the load
-                        // completes throws on a null list.
                         var lst1 = LstCode.Where(z => z.CODE_TYPE == _codeTypeCurrent.CODE_TYPE).ToList();
                         // The filtered list is sorted by CODE_NO, while the full list is sorted by
                         // CODE_TYPE.

@@ -57,9 +57,9 @@ namespace SystemApp.ViewModels
         }
 
         /// <summary>
-        /// Only the first non-empty change kind is handled, checked in the order added, modified,
-        /// removed. Within that kind only the first entity is logged. A submit mixing kinds logs
-        /// just one of them.
+        /// Of added and modified, only the first non-empty kind is handled; removed is handled as
+        /// well. Within a kind only the first entity is logged. A successful add or modify locks
+        /// the form.
         /// </summary>
         private void svc_SaveChangesComplete(object sender, SubmitOperationEventArgs e)
         {
@@ -73,8 +73,8 @@ namespace SystemApp.ViewModels
             {
                 T_DIRECTION entity = e.SubmitOp.ChangeSet.AddedEntities[0] as T_DIRECTION;
                 // The Contains check keeps a re-raised completion from adding the same entity
-                // twice.
-                if (entity != null && !this.LstDirection.Contains(entity))
+                // twice; the list is gone once the screen is left.
+                if (entity != null && this.LstDirection != null && !this.LstDirection.Contains(entity))
                 {
                     this.LstDirection.Add(entity);
                     this.CurrentEntity = entity;
@@ -85,6 +85,7 @@ namespace SystemApp.ViewModels
 
                 IsReadOnlyID = true;
                 IsReadOnly = true;
+                Opacity = "0.1";
             }
             else if (e.SubmitOp.ChangeSet.ModifiedEntities.Count > 0)
             {
@@ -93,13 +94,15 @@ namespace SystemApp.ViewModels
 
                 IsReadOnlyID = true;
                 IsReadOnly = true;
+                Opacity = "0.1";
+                this.CurrentEntity = null;
             }
-            else if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
+            if (!e.HasError && e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
             {
                 T_DIRECTION entity = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_DIRECTION;
                 // Removal is guarded because the list may already have been replaced or cleared by
-                // a reload.
-                if (entity != null && this.LstDirection.Contains(entity))
+                // a reload, or dropped when the screen was left.
+                if (entity != null && this.LstDirection != null && this.LstDirection.Contains(entity))
                 {
                     this.LstDirection.Remove(entity);
                 }
@@ -242,13 +245,9 @@ namespace SystemApp.ViewModels
                 // The update time is stamped on the client just before the submit. With no changes
                 // this branch is skipped, so the time is never touched.
                 CurrentEntity.UPDATE_TIME = DateTime.Now;
-                // The submit is asynchronous. The form is locked and the selection cleared
-                // immediately, before the result arrives.
+                // The submit is asynchronous. The form is locked and the selection cleared only
+                // when the result arrives, so a refused save stays open for correction.
                 _svc.SaveChangesAsync();
-                IsReadOnlyID = true;
-                IsReadOnly = true;
-                Opacity = "0.1";
-                this.CurrentEntity = null;
             }
         }
 
@@ -436,6 +435,7 @@ namespace SystemApp.ViewModels
                 this.LstDirection = null;
             this.IsReadOnly = true;
             this.IsReadOnlyID = true;
+            this.Opacity = "0.1";
         }
     }
 }

@@ -113,9 +113,9 @@ namespace SystemApp.ViewModels
                 if (count == 1)
                 {
                     T_LOGGER ent = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_LOGGER;
-                    // Rows deleted from an earlier page may no longer be in the list, so removal
-                    // is only attempted when present.
-                    if (ent != null && LstLog.Contains(ent))
+                    // Rows deleted from an earlier page may no longer be in the list, and the list
+                    // is gone once the screen is left, so removal is only attempted when present.
+                    if (ent != null && LstLog != null && LstLog.Contains(ent))
                     {
                         LstLog.Remove(ent);
                     }
@@ -129,7 +129,7 @@ namespace SystemApp.ViewModels
                     foreach (Entity entity in e.SubmitOp.ChangeSet.RemovedEntities)
                     {
                         T_LOGGER ent = entity as T_LOGGER;
-                        if (ent != null && LstLog.Contains(ent))
+                        if (ent != null && LstLog != null && LstLog.Contains(ent))
                         {
                             LstLog.Remove(ent);
                         }
@@ -370,8 +370,6 @@ namespace SystemApp.ViewModels
                     using (StreamWriter writer = new StreamWriter(fs, System.Text.Encoding.Unicode))
                     {
                         string text = this.ExportData();
-                        //替换分隔符为'\t'
-                        text = text.Replace(",", "\t");
                         writer.Write(text);
                         writer.Close();
                     }
@@ -412,7 +410,8 @@ namespace SystemApp.ViewModels
             headerList.Add(FormatCsvField("计算机名"));
             headerList.Add(FormatCsvField("计算机IP"));
             StringBuilder sb = new StringBuilder();
-            sb.Append(string.Join(",", headerList.ToArray())).Append("\r\n");
+            // Fields are separated by tabs, so commas inside a field stay as they are.
+            sb.Append(string.Join("\t", headerList.ToArray())).Append("\r\n");
             foreach (var obj in objs)
             {
                 List<string> temp = new List<string>();
@@ -426,7 +425,7 @@ namespace SystemApp.ViewModels
                 temp.Add(FormatCsvField(obj.COMPUTER_NAME));
                 temp.Add(FormatCsvField(obj.COMPUTER_IP));
 
-                sb.Append(string.Join(",", temp.ToArray())).Append("\r\n");
+                sb.Append(string.Join("\t", temp.ToArray())).Append("\r\n");
             }
             return sb.ToString();
         }
@@ -468,7 +467,7 @@ namespace SystemApp.ViewModels
                 TimeStart = System.DateTime.Now.AddDays(-3),
                 TimeEnd = System.DateTime.Now,
                 PageSize = 20,
-                CurrentPage = 0
+                CurrentPage = 1
             };
             // Loads the rows directly without a count query, so the pager remains as it was until
             // a query is run.
