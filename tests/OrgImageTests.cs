@@ -64,6 +64,19 @@ namespace SystemApp.Tests
         }
 
         [Fact]
+        public void ACancelledFileChoiceLeavesNothingToConfirm()
+        {
+            var vm = (OrgUserMgrVM)Start().Show<OrgUserMgr>().DataContext;
+            vm.CommandModifyOrg.Execute();
+            var image = Open(vm, vm.CommandImageCorp);
+            OpenFileDialog.Chosen = null;
+
+            image.CommandSelect.Execute();
+
+            Assert.False(image.IsConfirmEnable);
+        }
+
+        [Fact]
         public void ASignatureIsCutAtTwoMegabytesAndCanBeCleared()
         {
             var vm = (OrgUserMgrVM)Start().Show<OrgUserMgr>().DataContext;

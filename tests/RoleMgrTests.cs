@@ -1,6 +1,8 @@
 using System.Linq;
+using System.ServiceModel.DomainServices.Client;
 using System.Windows;
 using System.Windows.Controls;
+using RIASvc.Web;
 using RIASvc.Web.EntityModel;
 using SystemApp.ViewModels;
 using SystemApp.Views;
@@ -61,6 +63,55 @@ namespace SystemApp.Tests
 
             rights.CommandCancel.Execute();
             Assert.False(vm.OpWindow.IsOpen);
+        }
+
+        [Fact]
+        public void ASaveThatEndsAfterTheScreenIsLeftIsStillLogged()
+        {
+            var shell = Start();
+            var vm = (RoleMgrVM)shell.Show<RoleMgr>().DataContext;
+            vm.CommandNew.Execute();
+            vm.CurrentEntity.ROLE_NAME = "审核员";
+            shell.Region.Content = null;
+
+            vm.CommandSave.Execute();
+
+            Assert.Contains(ServerRows<T_ROLE>(), r => r.ROLE_NAME == "审核员");
+            Assert.Contains(Logged("新增角色"), l => l.Contains("审核员"));
+        }
+
+        [Fact]
+        public void RightsThatFailToLoadShowNoneOfTheRoleBefore()
+        {
+            var vm = (RoleMgrVM)Start().Show<RoleMgr>().DataContext;
+            vm.CurrentEntity = vm.LstRole[0];
+            vm.CommandRight.Execute();
+            Assert.True(((CheckBox)Control("ckbOprt0901")).IsChecked);
+
+            vm.CurrentEntity = vm.LstRole[1];
+            ServerDown(() => vm.CommandRight.Execute());
+
+            Assert.Empty(RoleRightMgrVM.tab.Items);
+        }
+
+        [Fact]
+        public void ARightStoredWithADataRightItsOperationDoesNotOfferIsSavedWithoutOne()
+        {
+            var shell = Start();
+            var context = new RIAContext();
+            context.Load(context.GetQuery<T_ASSO_ROLE_OPER>().Where(r => r.ROLE_ID == 1 && r.OPERATION_ID == 20),
+                op => op.Entities.Single().DATA_ACCESS_TYPE = "1", null);
+            context.SubmitChanges(null, null);
+            var vm = (RoleMgrVM)shell.Show<RoleMgr>().DataContext;
+            vm.CurrentEntity = vm.LstRole[0];
+            vm.CommandRight.Execute();
+            var rights = (RoleRightMgrVM)((RoleRightMgr)vm.OpWindow.Content).DataContext;
+
+            rights.CommandSave.Execute();
+
+            Assert.Equal("保存成功！", MessageBox.LastText);
+            Assert.False(rights.IsBusy);
+            Assert.Null(ServerRows<T_ASSO_ROLE_OPER>().Single(r => r.ROLE_ID == 1 && r.OPERATION_ID == 20).DATA_ACCESS_TYPE);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using RIASvc.Services;
+using RIASvc.Web;
 using RIASvc.Web.EntityModel;
 using SystemApp.ViewModels;
 using SystemApp.Views;
@@ -72,6 +73,47 @@ namespace SystemApp.Tests
             Assert.DoesNotContain(ServerRows<T_USER>(), u => u.USER_ID == "lisi");
             Assert.DoesNotContain(user, vm.LstUser);
             Assert.Single(Logged("删除用户"));
+        }
+
+        [Fact]
+        public void RolesThatFailToLoadAreNotTakenFromTheUserBeforeAndAFailedSaveIsShown()
+        {
+            var shell = Start();
+            var context = new RIAContext();
+            context.GetEntitySet<T_USER>().Add(new T_USER { USER_ID = "lisi", USER_NAME = "李四", ORG_ID = 2 });
+            context.SubmitChanges(null, null);
+            var vm = (OrgUserMgrVM)shell.Show<OrgUserMgr>().DataContext;
+            vm.UserCurrent = vm.LstUserAll.Single(u => u.USER_ID == "zhangsan");
+            vm.CommandRole.Execute();
+            var roleView = (UserRoleMgr)vm.OpWindow.Content;
+            var roles = (UserRoleMgrVM)roleView.DataContext;
+            var grid = (DataGrid)roleView.FindName("dataGrid");
+            CheckBox Box(int roleId) { return (CheckBox)grid.Columns[0].GetCellContent(roles.LstRole.Single(r => r.ROLE_ID == roleId)).FindName("cbChoice"); }
+            roles.CommandCancel.Execute();
+
+            vm.UserCurrent = vm.LstUserAll.Single(u => u.USER_ID == "lisi");
+            ServerDown(() => vm.CommandRole.Execute());
+            Box(1).IsChecked = true;
+            roles.CommandSave.Execute();
+            Assert.DoesNotContain(ServerRows<T_ASSO_USER_ROLE>(), r => r.USER_ID == "lisi");
+
+            vm.CommandRole.Execute();
+            Box(1).IsChecked = true;
+            ServerDown(() => roles.CommandSave.Execute());
+            Assert.Equal("保存出错！", MessageBox.LastText);
+        }
+
+        [Fact]
+        public void TheOrgTreeAnswersOnlyOnceANodeIsChosen()
+        {
+            var vm = (OrgUserMgrVM)Start().Show<OrgUserMgr>().DataContext;
+            var user = vm.UserCurrent = vm.LstUserAll.Single(u => u.USER_ID == "zhangsan");
+
+            vm.CommandOrg.Execute();
+            ((OrgTreeVM)((OrgTree)vm.OpWindow.Content).DataContext).CommandSelect.Execute();
+
+            Assert.True(vm.OpWindow.IsOpen);
+            Assert.Equal(2, user.ORG_ID);
         }
 
         [Fact]

@@ -163,6 +163,7 @@ namespace SystemApp.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show("操作出错:" + ex.Message);
                 }
                 // FileSelectedPhoto keeps its earlier value when the dialog is cancelled or
                 // throws, so the last chosen file is shown again.
@@ -203,6 +204,7 @@ namespace SystemApp.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show("操作出错:" + ex.Message);
                 }
                 if (FileSelectedPhoto != null)
                 {
@@ -216,8 +218,9 @@ namespace SystemApp.ViewModels
                     }
                 }
             }
-            // Choosing a file cancels any earlier clear and enables Confirm.
-            DeleteState = 0; IsConfirmEnable = true; 
+            // Choosing a file cancels any earlier clear and enables Confirm; with no file ever
+            // chosen there is nothing to confirm.
+            if (FileSelectedPhoto != null) { DeleteState = 0; IsConfirmEnable = true; }
         }
 
         //图片保存
@@ -265,15 +268,14 @@ namespace SystemApp.ViewModels
         //图片删除置空
         private void MethodDelete()
         {
-            // The state is set before the null check and the prompt. A declined or no-op delete
-            // still blocks a later Confirm from writing the chosen file until another file is
-            // selected.
-            DeleteState = 1;
+            // The state is set only when the delete is confirmed, so a declined or no-op delete
+            // leaves a chosen file to be written by Confirm.
             if (ImageType == "Company")     //单位签章
             {
                 if (CurrentEntity.SIGNATURE == null) return;
                 if (MessageBox.Show("确定要删除该项？", "删除确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
+                    DeleteState = 1;
                     CurrentEntity.SIGNATURE = null;
                     // ImageView is refreshed from the entity's Signature property after the bytes
                     // are cleared.
@@ -286,6 +288,7 @@ namespace SystemApp.ViewModels
                 if (CurrentEntity.SIGNATURE_NOTIFIER == null) return;
                 if (MessageBox.Show("确定要删除该项？", "删除确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
+                    DeleteState = 1;
                     CurrentEntity.SIGNATURE_NOTIFIER = null;
                     ImageView = CurrentEntity.Signature_Notifier;
                     IsConfirmEnable = true;

@@ -96,9 +96,8 @@ namespace SystemApp.ViewModels
                 if (item.ORG_ID == _orgUnit.ORG_ID)
                 {
                     node.IsSelected = true;
-                    // Expands the direct parent only. Higher ancestors stay collapsed unless
-                    // something else expands them.
-                    if ((node.Parent as TreeViewItem) != null) (node.Parent as TreeViewItem).IsExpanded = true;
+                    // Expands every ancestor, so the selected node is in view.
+                    for (var up = node.Parent as TreeViewItem; up != null; up = up.Parent as TreeViewItem) up.IsExpanded = true;
                 }
                 // Child lookup scans the whole list for each node, so building the tree costs
                 // O(n²) in the number of orgs.
@@ -113,6 +112,8 @@ namespace SystemApp.ViewModels
         private void MethodSelect()
         {
             TreeViewItem item = _treeView.SelectedItem as TreeViewItem;
+            // Until a node is chosen there is nothing to answer with.
+            if (item == null) return;
             // Remark holds the reply target; it is captured before _orgUnit is overwritten with
             // the selected org.
             string tTmp = _orgUnit.Remark;

@@ -140,6 +140,7 @@ namespace SystemApp.ViewModels
                 LstOrg = new ObservableCollection<T_ORG>(e.Results.OrderBy(g => g.ORG_CODE));
                 return;
             }
+            MessageBox.Show(e.Error.Message, "加载出错", MessageBoxButton.OK);
         }
 
         private void svc_GetUserByComplete(object sender, EntityResultsArgs<T_USER> e)
@@ -154,6 +155,7 @@ namespace SystemApp.ViewModels
                 _svc.GetOrgByAsync();
                 return;
             }
+            MessageBox.Show(e.Error.Message, "加载出错", MessageBoxButton.OK);
         }
 
         /// <summary>
@@ -175,11 +177,12 @@ namespace SystemApp.ViewModels
                 if (TabOrg == "Visible")
                 {
                     // When the save fails, nothing is logged and the lists are left unchanged. The
-                    // operation log is written only after a successful submit.
+                    // operation log is written only after a successful submit. The lists are gone
+                    // once the screen is left.
                     if (e.SubmitOp.ChangeSet.AddedEntities.Count > 0)
                     {
                         var addedEntity = e.SubmitOp.ChangeSet.AddedEntities[0] as T_ORG;
-                        if (addedEntity != null && !this.LstOrg.Contains(addedEntity))
+                        if (addedEntity != null && this.LstOrg != null && !this.LstOrg.Contains(addedEntity))
                         {
                             this.LstOrg.Add(addedEntity);
                             this.OrgCurrent = addedEntity;
@@ -194,7 +197,7 @@ namespace SystemApp.ViewModels
                     else if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
                     {
                         var removedEntity = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_ORG;
-                        if (removedEntity != null && this.LstOrg.Contains(removedEntity))
+                        if (removedEntity != null && this.LstOrg != null && this.LstOrg.Contains(removedEntity))
                         {
                             this.LstOrg.Remove(removedEntity);
                         }
@@ -210,7 +213,7 @@ namespace SystemApp.ViewModels
                     if (e.SubmitOp.ChangeSet.AddedEntities.Count > 0)
                     {
                         var addedEntity = e.SubmitOp.ChangeSet.AddedEntities[0] as T_USER;
-                        if (addedEntity != null && !this.LstUserAll.Contains(addedEntity))
+                        if (addedEntity != null && this.LstUserAll != null && !this.LstUserAll.Contains(addedEntity))
                         {
                             // A new user goes into both the full list and the list for the current
                             // organisation, so the two stay in step without filtering again.
@@ -223,7 +226,7 @@ namespace SystemApp.ViewModels
                     else if (e.SubmitOp.ChangeSet.ModifiedEntities.Count > 0)
                     {
                         var modifiedEntity = e.SubmitOp.ChangeSet.ModifiedEntities[0] as T_USER;
-                        if (modifiedEntity != null && this.LstUserAll.Contains(modifiedEntity))
+                        if (modifiedEntity != null && this.LstUserAll != null && this.LstUserAll.Contains(modifiedEntity))
                         {
                             // The user's organisation name is looked up again from the cache using
                             // the saved ORG_ID. This shows the name of the organisation the user
@@ -238,7 +241,7 @@ namespace SystemApp.ViewModels
                     else if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
                     {
                         var removedEntity = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_USER;
-                        if (removedEntity != null && this.LstUserAll.Contains(removedEntity))
+                        if (removedEntity != null && this.LstUserAll != null && this.LstUserAll.Contains(removedEntity))
                         {
                             // A removed user is taken out of both lists. LstUser is a separate
                             // collection built from LstUserAll, so removing from one does not

@@ -31,6 +31,7 @@ namespace SystemApp.ViewModels
         private IEventAggregator _eventAggregator = EventAggregatorRepository.EventAggregator;
         private ChildWindow opwindow = null;
         private SequenceSvc _sequenceSvc;
+        private T_ROLE _roleSeq;
 
         [ImportingConstructor]
         public RoleMgrVM(IRoleSvc svc)
@@ -75,14 +76,15 @@ namespace SystemApp.ViewModels
             else
             {
                 // Only the first entity of each change-set kind is handled, and added entities
-                // take priority over modified and removed ones. A single submit is expected to
-                // carry one role change.
+                // take priority over modified ones; removed ones are handled as well. A single
+                // submit is expected to carry one role change.
                 if (e.SubmitOp.ChangeSet.AddedEntities.Count > 0)
                 {
                     T_ROLE currentEntity = e.SubmitOp.ChangeSet.AddedEntities[0] as T_ROLE;
                     // The Contains check stops the new role being listed twice if the collection
-                    // already holds that instance.
-                    if (currentEntity != null && !LstRole.Contains(currentEntity))
+                    // already holds that instance. There is no list once the screen is left or
+                    // when the load failed.
+                    if (currentEntity != null && LstRole != null && !LstRole.Contains(currentEntity))
                     {
                         LstRole.Add(currentEntity);
                         CurrentEntity = currentEntity;
@@ -98,12 +100,12 @@ namespace SystemApp.ViewModels
                         _svc.AddOprtLog("更新角色", "更新的角色内容为：" + currentEntity.ToString());
                     IsReadOnly = true;
                 }
-                else if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
+                if (e.SubmitOp.ChangeSet.RemovedEntities.Count > 0)
                 {
                     T_ROLE currentEntity = e.SubmitOp.ChangeSet.RemovedEntities[0] as T_ROLE;
                     // The removed role is taken out of the list only after the server confirms. A
                     // failed delete leaves the list as it was.
-                    if (currentEntity != null && LstRole.Contains(currentEntity))
+                    if (currentEntity != null && LstRole != null && LstRole.Contains(currentEntity))
                     {
                         LstRole.Remove(currentEntity);
                     }
@@ -134,11 +136,13 @@ namespace SystemApp.ViewModels
         {
             // The fallback ID is the local time as a ten-digit month-day-hour-minute-second
             // number, e.g. 31 Dec 23:59:59 gives 1231235959. The largest value fits in Int32 (max
-            // 2147483647). Two saves in the same second get the same ID.
+            // 2147483647). Two saves in the same second get the same ID. The ID goes to the role
+            // the request was made for, even if another role has been selected since.
+            _sequenceSvc = null;
             if (e.HasError)//ID进度服务失败
-                CurrentEntity.ROLE_ID = System.Convert.ToInt32(DateTime.Now.ToString("MMddHHmmss"));
+                _roleSeq.ROLE_ID = System.Convert.ToInt32(DateTime.Now.ToString("MMddHHmmss"));
             else
-                CurrentEntity.ROLE_ID = e.Value;
+                _roleSeq.ROLE_ID = e.Value;
             // Saving waits until ROLE_ID is set, so a new role never reaches the server with ID 0.
             _svc.SaveChangesAsync();
         }
@@ -184,11 +188,13 @@ namespace SystemApp.ViewModels
             {
                 // A ROLE_ID of 0 marks a role created by MethodNew that has no number yet. It
                 // takes the asynchronous sequence path, and the save happens in
-                // _sequenceSvc_GetSeqComplete, not here.
+                // _sequenceSvc_GetSeqComplete, not here. While that request is pending, another
+                // save starts none; the callback clears _sequenceSvc.
                 if (CurrentEntity.ROLE_ID == 0)
                 {
                     if (_sequenceSvc == null)
                     {
+                        _roleSeq = CurrentEntity;
                         //初始化进度服务实例
                         _sequenceSvc = new SequenceSvc();
                         //注册进度服务事件
@@ -196,7 +202,6 @@ namespace SystemApp.ViewModels
                         //获取序列
                         _sequenceSvc.GetSeq();
                     }
-                    _sequenceSvc = null;
                 }
                 else
                     _svc.SaveChangesAsync();

@@ -78,8 +78,9 @@ namespace SystemApp.ViewModels
                     roleId = tmpRole.ROLE_ID;
                     // Loading runs as a chain: menus, then operations, then the role's current
                     // rights. Each step starts from the completion handler of the one before, and
-                    // the tabs are built only after all three lists are present. An error at any
-                    // step stops the chain, and the existing tabs are left unchanged.
+                    // the tabs are built only after all three lists are present. The previous
+                    // role's tabs are cleared first, so an error at any step leaves none shown.
+                    tab.Items.Clear();
                     _svc.GetMenuAsync();
                 }
 
@@ -319,8 +320,8 @@ namespace SystemApp.ViewModels
                         {
                             var drCbx = cbx as ComboBox;
                             // DATA_ACCESS_TYPE is only set for operations that show a data-right
-                            // combo box. Other operations are saved without it.
-                            oprt.DATA_ACCESS_TYPE = ((drCbx.SelectedValue)).ToString();
+                            // combo box with a selection. Other operations are saved without it.
+                            oprt.DATA_ACCESS_TYPE = (string)drCbx.SelectedValue;
                         }
                         ret.Add(oprt);
                     }
@@ -337,12 +338,13 @@ namespace SystemApp.ViewModels
             try
             {
                 IsBusy = true;
-                // getSelected runs before the async call. If it throws, IsBusy stays true, because
-                // only the save-complete handler resets it.
+                // getSelected runs before the async call. If it throws, the catch resets IsBusy,
+                // as the save-complete handler does otherwise.
                 _svc.SaveOprtInRoleAsync(getSelected(), roleId);
             }
             catch (Exception ex)
             {
+                IsBusy = false;
                 MessageBox.Show("操作出错:" + (ex.Message).ToString());
             }
         }

@@ -59,7 +59,8 @@ namespace SystemApp.ViewModels
             {
                 _userCurrent = para.Entity as T_USER;
                 // The user's current roles arrive in svc_GetRoleInUserComplete, and that handler
-                // ticks the grid.
+                // ticks the grid. Until they arrive there is no baseline, so nothing is saved.
+                _lstUserRole = null;
                 _svc.GetRoleInUserAsync(_userCurrent.USER_ID);
             }
         }
@@ -87,8 +88,12 @@ namespace SystemApp.ViewModels
         private void svc_OprtUserRoleComplete(System.ServiceModel.DomainServices.Client.InvokeOperation<int> e)
         {
             IsBusy = false;
-            // Runs after every save call completes, even a failed one, because the handler does
-            // not look at the operation's error.
+            // A failed save is shown and not logged.
+            if (e.HasError)
+            {
+                MessageBox.Show("保存出错！");
+                return;
+            }
             _svc.AddOprtLog("更新用户角色", "更新的用户ID为：" + _userCurrent.USER_ID);
         }
 
@@ -132,6 +137,7 @@ namespace SystemApp.ViewModels
 
         /// <summary>
         /// Collects the ROLE_IDs of checked rows in grid order. A null IsChecked counts as false.
+        /// A row with no generated cell keeps the role as loaded.
         /// </summary>
         private List<int> getUserRole()
         {
@@ -141,6 +147,7 @@ namespace SystemApp.ViewModels
                 FrameworkElement cell = _dataGrid.Columns[0].GetCellContent(item);
                 if (cell == null)
                 {
+                    if (_lstUserRole != null && _lstUserRole.Contains(item.ROLE_ID)) _lstTmp.Add(item.ROLE_ID);
                     continue;
                 }
                 CheckBox cb = cell.FindName("cbChoice") as CheckBox;
@@ -187,9 +194,9 @@ namespace SystemApp.ViewModels
         private void MethodSave()
         {
             List<int> _lstTmp = getUserRole();
-            // The comparison is order-sensitive. For example, a baseline of {3,1} and grid order
-            // {1,3} count as a change and get saved again.
-            if (_lstUserRole.SequenceEqual(_lstTmp))
+            // The comparison ignores order: a baseline of {3,1} and grid order {1,3} are no change.
+            // Without a baseline (the user's roles did not load) nothing is saved.
+            if (_lstUserRole == null || _lstUserRole.OrderBy(z => z).SequenceEqual(_lstTmp.OrderBy(z => z)))
             {
                 MessageBox.Show("没有需要保存的修改!");
                 return;
