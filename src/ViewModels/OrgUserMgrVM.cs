@@ -78,7 +78,7 @@ namespace SystemApp.ViewModels
             else if (para.CommandName == "ReturnSelectOrg")
             {
                 var selectOrg = para.Entity as T_ORG;
-                if ((selectOrg) != null)
+                if (selectOrg != null)
                 {
                     // Choosing a parent sets the new organisation's level to the parent's level
                     // plus one. For example, a parent with ORG_LEVEL "2" gives "3". ORG_LEVEL is
@@ -97,12 +97,12 @@ namespace SystemApp.ViewModels
             else if (para.CommandName == "ReturnSelectOrgToUser")
             {
                 var selectOrg = para.Entity as T_ORG;
-                if ((selectOrg) != null)
+                if (selectOrg != null)
                 {
                     UserCurrent.ORG_ID = selectOrg.ORG_ID;
                     // Org is replaced with the cached organisation instance for the new ORG_ID,
                     // which carries its name; the old Org object is left as it was.
-                    UserCurrent.Org = CacheSvc.LstOrg.OfType<T_ORG>().Where(p => p.ORG_ID == UserCurrent.ORG_ID).FirstOrDefault();
+                    UserCurrent.Org = CacheSvc.LstOrg.Where(p => p.ORG_ID == UserCurrent.ORG_ID).FirstOrDefault();
                     RaisePropertyChanged(() => UserCurrent);
                 }
                 OpWindow.Close();
@@ -114,12 +114,12 @@ namespace SystemApp.ViewModels
             //选择单位签章图片返回
             else if (para.CommandName == "SelectImageOK")
             {
-                var OrgSelect = para.Entity as T_ORG;
-                if ((OrgSelect) != null)
+                var orgSelect = para.Entity as T_ORG;
+                if (orgSelect != null)
                 {
                     // The image dialog returns an organisation that is made the current one.
                     // Assigning OrgCurrent also rebuilds LstUser for that organisation.
-                    OrgCurrent = OrgSelect;
+                    OrgCurrent = orgSelect;
                     RaisePropertyChanged(() => OrgCurrent);
                 }
                 OpWindow.Close();
@@ -231,7 +231,7 @@ namespace SystemApp.ViewModels
                             // The user's organisation name is looked up again from the cache using
                             // the saved ORG_ID. This shows the name of the organisation the user
                             // was moved to.
-                            modifiedEntity.Org.ORG_NAME = CacheSvc.LstOrg.OfType<T_ORG>().Where(z => z.ORG_ID == modifiedEntity.ORG_ID).FirstOrDefault().ORG_NAME;
+                            modifiedEntity.Org.ORG_NAME = CacheSvc.LstOrg.Where(z => z.ORG_ID == modifiedEntity.ORG_ID).FirstOrDefault().ORG_NAME;
                             this.UserCurrent = modifiedEntity;
                         }
                         // The log text comes from UserCurrent, not from the modified entity. They
@@ -325,7 +325,7 @@ namespace SystemApp.ViewModels
         }
         #endregion
 
-        #region CommandModifyDCZD
+        #region CommandModifyOrg
         private DelegateCommand _commandModifyOrg = null;
         public DelegateCommand CommandModifyOrg
         {
@@ -621,19 +621,19 @@ namespace SystemApp.ViewModels
                             // Each dialog is put into the "Rollback" state when opened. The
                             // LayoutUpdated handler on OpWindow then switches it to "Initial".
                             VisualStateManager.GoToState(OpWindow, "Rollback", true);
-                            T_ORG _org = new T_ORG();
+                            T_ORG org = new T_ORG();
                             // OrgCurrent must not be null here, or reading ParentOrg throws.
                             if (OrgCurrent.ParentOrg != null)
                             {
-                                _org.ORG_ID = OrgCurrent.ParentOrg.ORG_ID;
-                                _org.ORG_NAME = OrgCurrent.ParentOrg.ORG_NAME;
+                                org.ORG_ID = OrgCurrent.ParentOrg.ORG_ID;
+                                org.ORG_NAME = OrgCurrent.ParentOrg.ORG_NAME;
                             }
-                            _org.Remark = "OrgUserMgrVM";
+                            org.Remark = "OrgUserMgrVM";
                             _eventAggregator.GetEvent<CommandEvent>().Publish(
                                     new CommandEventPara
                                     {
                                         CommandName = "SelectParentOrg",
-                                        Entity = _org,
+                                        Entity = org,
                                         Target = "OrgTreeVM"
                                     });
                         }
@@ -653,7 +653,7 @@ namespace SystemApp.ViewModels
                 if (this._commandRole == null)
                 {
                     this._commandRole = new DelegateCommand(
-                        //显示菜单选择
+                        //显示用户角色分配
                         MethodEditUserRole
                         );
                 }
@@ -671,7 +671,7 @@ namespace SystemApp.ViewModels
                 return;
             }
             OpWindow.Title = "用户角色权限分配";
-            OpWindow.Content = MenuFunction.Value;
+            OpWindow.Content = ViewUserRoleMgr.Value;
             OpWindow.Show();
             VisualStateManager.GoToState(OpWindow, "Rollback", true);
             _eventAggregator.GetEvent<CommandEvent>().Publish(
@@ -684,7 +684,7 @@ namespace SystemApp.ViewModels
         }
         //通过MEF导入用户角色权限视图
         [Import]
-        public Lazy<UserRoleMgr> MenuFunction { private get; set; }
+        public Lazy<UserRoleMgr> ViewUserRoleMgr { private get; set; }
 
 
         #endregion
@@ -719,14 +719,14 @@ namespace SystemApp.ViewModels
             OpWindow.Show();
             VisualStateManager.GoToState(OpWindow, "Rollback", true);
             // Only the Remark is filled in, so the tree starts without a preselected organisation.
-            T_ORG _org = new T_ORG();
-            _org.Remark = "OrgUserMgrVM";
+            T_ORG org = new T_ORG();
+            org.Remark = "OrgUserMgrVM";
             _eventAggregator.GetEvent<CommandEvent>().Publish(
             //发布选择事件
             new CommandEventPara
             {
                 CommandName = "SelectUserOrg",
-                Entity = _org,
+                Entity = org,
                 Target = "OrgTreeVM"
             });
         }
@@ -858,7 +858,7 @@ namespace SystemApp.ViewModels
         #region 属性处理
         ///////////////////////////////////////////////////////////////////////
 
-        #region List<GxlxCode>
+        #region LstOrgType
         private List<T_CODE> _lstOrgType = null;
         public List<T_CODE> LstOrgType
         {
@@ -868,14 +868,14 @@ namespace SystemApp.ViewModels
                 {
                     // The organisation type list is read from the cache only once, on first
                     // access, and kept for the lifetime of this shared instance.
-                    _lstOrgType = CacheSvc.LstSysCode[SysCodeType.ORG_TYPE].OfType<T_CODE>().ToList();
+                    _lstOrgType = CacheSvc.LstSysCode[SysCodeType.ORG_TYPE].ToList();
                 }
                 return _lstOrgType;
             }
         }
         #endregion
 
-        #region ObservableCollection<GxlxCode> LstOrgLevel
+        #region LstOrgLevel
         private ObservableCollection<T_CODE> _lstOrgLevel = null;
         public ObservableCollection<T_CODE> LstOrgLevel
         {
@@ -894,7 +894,7 @@ namespace SystemApp.ViewModels
         }
         #endregion
 
-        #region ObservableCollection<Gxdw> LstOrg
+        #region LstOrg
         private ObservableCollection<T_ORG> _lstOrg = null;
         public System.Collections.ObjectModel.ObservableCollection<T_ORG> LstOrg
         {
@@ -922,7 +922,7 @@ namespace SystemApp.ViewModels
         }
         #endregion
 
-        #region CurrentGxdw
+        #region OrgCurrent
         private T_ORG orgCurrent;
         public T_ORG OrgCurrent
         {
