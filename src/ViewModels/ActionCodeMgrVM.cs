@@ -63,10 +63,9 @@ namespace SystemApp.ViewModels
         {
             if (!e.HasError)
             {
-                var s = e.Results;
                 // The list is rebuilt in id order, and the LstActionCode setter then selects its
                 // first item.
-                LstActionCode = new ObservableCollection<T_ACTION_CODE>(s.OrderBy(z => z.VIO_ACTION_ID));
+                LstActionCode = new ObservableCollection<T_ACTION_CODE>(e.Results.OrderBy(z => z.VIO_ACTION_ID));
             }
         }
 
@@ -227,8 +226,8 @@ namespace SystemApp.ViewModels
         {
             // With nothing pending there is no submit, so edit mode is closed here.
             if (!_svc.HasChanges) { MessageBox.Show("没有需要保存的修改!"); IsReadOnly = true; return; }
-            string s = ActionCodeCurrent.TryValidateObject();
-            if (string.IsNullOrEmpty(s))
+            string result = ActionCodeCurrent.TryValidateObject();
+            if (string.IsNullOrEmpty(result))
             {
                 // An id of 0 marks a new code. The number comes from the sequence service, and the
                 // save continues in _sequenceSvc_GetSeqComplete.
@@ -249,7 +248,7 @@ namespace SystemApp.ViewModels
             }
             else
             {
-                MessageBox.Show("操作出错:" + s);
+                MessageBox.Show("操作出错:" + result);
             }
         }
 

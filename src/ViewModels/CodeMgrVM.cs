@@ -349,10 +349,9 @@ namespace SystemApp.ViewModels
                     // list.
                     if (_codeTypeCurrent != null && LstCode != null)
                     {
-                        var lst1 = LstCode.Where(z => z.CODE_TYPE == _codeTypeCurrent.CODE_TYPE).ToList();
                         // The filtered list is sorted by CODE_NO, while the full list is sorted by
                         // CODE_TYPE.
-                        LstCode2 = new ObservableCollection<T_CODE>(lst1.OrderBy(p => p.CODE_NO));
+                        LstCode2 = new ObservableCollection<T_CODE>(LstCode.Where(z => z.CODE_TYPE == _codeTypeCurrent.CODE_TYPE).OrderBy(p => p.CODE_NO));
                     }
 
                     RaisePropertyChanged(() => CodeTypeCurrent);

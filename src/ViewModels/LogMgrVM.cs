@@ -267,7 +267,7 @@ namespace SystemApp.ViewModels
             {
                 // Reference comparison; each count result builds a new view, so every query
                 // notifies the pager.
-                if (!(value == _pagerContext))
+                if (value != _pagerContext)
                 {
                     _pagerContext = value;
                     RaisePropertyChanged(() => PagerContext);
@@ -282,7 +282,7 @@ namespace SystemApp.ViewModels
             }
             private set
             {
-                if (!(value == _isBusy))
+                if (value != _isBusy)
                 {
                     _isBusy = value;
                     this.RaisePropertyChanged(() => IsBusy);
@@ -322,8 +322,8 @@ namespace SystemApp.ViewModels
         private void MethodPageIndexChanged(Object obj)
         {
             // The pager's index is zero-based, while the service expects one-based page numbers.
-            int item = Convert.ToInt32(obj);
-            QueryParams.CurrentPage = item + 1;
+            int pageIndex = Convert.ToInt32(obj);
+            QueryParams.CurrentPage = pageIndex + 1;
             _svc.GetLogByAsync(QueryParams);
         }
         /// <summary>
@@ -355,7 +355,7 @@ namespace SystemApp.ViewModels
             bool? dialogResult = fileSaveDialog.ShowDialog();
             // A cancelled or closed dialog returns false or null; either one ends the export
             // before any file is opened.
-            if (!dialogResult.GetValueOrDefault() || !dialogResult.HasValue)
+            if (dialogResult != true)
             {
                 return;
             }
@@ -369,8 +369,7 @@ namespace SystemApp.ViewModels
                     // of the Chinese headers.
                     using (StreamWriter writer = new StreamWriter(fs, System.Text.Encoding.Unicode))
                     {
-                        string text = this.ExportData();
-                        writer.Write(text);
+                        writer.Write(this.ExportData());
                         writer.Close();
                     }
                     fs.Close();
@@ -414,18 +413,18 @@ namespace SystemApp.ViewModels
             sb.Append(string.Join("\t", headerList.ToArray())).Append("\r\n");
             foreach (var obj in objs)
             {
-                List<string> temp = new List<string>();
+                List<string> fields = new List<string>();
                 // The leading tab makes a spreadsheet treat the ID as text rather than
                 // reformatting it as a number.
-                temp.Add(FormatCsvField("\t"+obj.LOG_ID));
-                temp.Add(FormatCsvField("\t"+obj.USER_ID));
-                temp.Add(FormatCsvField(obj.OPERATION_NAME));
-                temp.Add(FormatCsvField(obj.OPERATION_CONTENT));
-                temp.Add(FormatCsvField(obj.OPERATION_TIME.ToString("yyyy-MM-dd HH:mm:ss")));
-                temp.Add(FormatCsvField(obj.COMPUTER_NAME));
-                temp.Add(FormatCsvField(obj.COMPUTER_IP));
+                fields.Add(FormatCsvField("\t"+obj.LOG_ID));
+                fields.Add(FormatCsvField("\t"+obj.USER_ID));
+                fields.Add(FormatCsvField(obj.OPERATION_NAME));
+                fields.Add(FormatCsvField(obj.OPERATION_CONTENT));
+                fields.Add(FormatCsvField(obj.OPERATION_TIME.ToString("yyyy-MM-dd HH:mm:ss")));
+                fields.Add(FormatCsvField(obj.COMPUTER_NAME));
+                fields.Add(FormatCsvField(obj.COMPUTER_IP));
 
-                sb.Append(string.Join("\t", temp.ToArray())).Append("\r\n");
+                sb.Append(string.Join("\t", fields.ToArray())).Append("\r\n");
             }
             return sb.ToString();
         }
@@ -443,8 +442,8 @@ namespace SystemApp.ViewModels
                     FrameworkElement cellContent = _logDataGrid.Columns[0].GetCellContent(obj);
                     if (cellContent == null)
                         continue;
-                    var c = cellContent.FindName("cbChoice") as CheckBox;
-                    if (c != null && Convert.ToBoolean(c.IsChecked))
+                    var cb = cellContent.FindName("cbChoice") as CheckBox;
+                    if (cb != null && Convert.ToBoolean(cb.IsChecked))
                     {
                         _svc.DeleteLog(obj);
                     }

@@ -48,12 +48,12 @@ namespace SystemApp.ViewModels
             _para = para;
             if (para.CommandName == "SelectParentOrg" || para.CommandName == "SelectUserOrg")
             {
-                var _org = para.Entity as T_ORG;
+                var org = para.Entity as T_ORG;
                 // A request with no T_ORG keeps the previous _orgUnit. On the very first request
                 // that is null, and loadTreeView then fails when it reads ORG_ID.
-                if (_org != null)
+                if (org != null)
                 {
-                    _orgUnit = _org;
+                    _orgUnit = org;
                 }
                 loadOrg();
             }
@@ -75,19 +75,19 @@ namespace SystemApp.ViewModels
             if (null != orgTop)
             {
                 var orgLevel = orgTop.ORG_LEVEL;
-                var _lstTmp = _lstOrg.Where(z => z.ORG_LEVEL == orgLevel).ToList();
+                var lstTopOrg = _lstOrg.Where(z => z.ORG_LEVEL == orgLevel).ToList();
 
-                if (null == _lstTmp || _lstTmp.Count == 0)
+                if (null == lstTopOrg || lstTopOrg.Count == 0)
                     return;
-                loadTreeView(_treeView.Items, _lstTmp);
+                loadTreeView(_treeView.Items, lstTopOrg);
             }
         }
 
         TreeViewItem node;
 
-        private void loadTreeView(ItemCollection items, List<T_ORG> lstOrg2)
+        private void loadTreeView(ItemCollection items, List<T_ORG> lstLevelOrg)
         {
-            foreach (var item in lstOrg2)
+            foreach (var item in lstLevelOrg)
             {
                 node = new TreeViewItem();
                 node.Header = item.ORG_NAME;
@@ -101,11 +101,11 @@ namespace SystemApp.ViewModels
                 }
                 // Child lookup scans the whole list for each node, so building the tree costs
                 // O(n²) in the number of orgs.
-                var lstOrg3 = _lstOrg.Where(z => z.PARENT_ORG_ID == item.ORG_ID).ToList();
-                if (null == lstOrg3 || lstOrg3.Count == 0)
+                var lstSonOrg = _lstOrg.Where(z => z.PARENT_ORG_ID == item.ORG_ID).ToList();
+                if (null == lstSonOrg || lstSonOrg.Count == 0)
                     continue;
 
-                loadTreeView(node.Items, lstOrg3);
+                loadTreeView(node.Items, lstSonOrg);
             }
         }
 
@@ -116,8 +116,8 @@ namespace SystemApp.ViewModels
             if (item == null) return;
             // Remark holds the reply target; it is captured before _orgUnit is overwritten with
             // the selected org.
-            string tTmp = _orgUnit.Remark;
-            _orgUnit = (item as FrameworkElement).DataContext as T_ORG;
+            string replyTarget = _orgUnit.Remark;
+            _orgUnit = item.DataContext as T_ORG;
 
             string commandName = "ReturnSelectOrg";
             // The reply name depends on the request: SelectUserOrg gets ReturnSelectOrgToUser, and
@@ -125,7 +125,7 @@ namespace SystemApp.ViewModels
             if (_para.CommandName == "SelectUserOrg")
                 commandName = "ReturnSelectOrgToUser";
 
-            _eventAggregator.GetEvent<CommandEvent>().Publish(new CommandEventPara { CommandName = commandName, Entity = _orgUnit, Target = tTmp });
+            _eventAggregator.GetEvent<CommandEvent>().Publish(new CommandEventPara { CommandName = commandName, Entity = _orgUnit, Target = replyTarget });
         }
 
         private void MethodCancel()

@@ -407,7 +407,7 @@ namespace SystemApp.ViewModels
             }
         }
         public string OprtCode_RoleMgr { get { return OprtCode.SystemMgr.RoleMgr; } }
-        public string OprtCode_RoleRightSet { get { return (OprtCode.SystemMgr.RoleRightSet); } }
+        public string OprtCode_RoleRightSet { get { return OprtCode.SystemMgr.RoleRightSet; } }
         #endregion
         /// <summary>
         /// The load result arrives in svc_GetRoleByComplete. On error, the list is left as it was.

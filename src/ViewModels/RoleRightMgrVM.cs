@@ -244,8 +244,7 @@ namespace SystemApp.ViewModels
             // The value is a comma-separated list of code numbers. Entries are compared as they
             // are, without trimming, against CODE_NO in the cached data-right codes.
             var dataRights = supportRight.Split(',');
-            var ret = CacheSvc.LstSysCode[SysCodeType.DATA_RIGHT_TYPE];
-            return ret.Where(z => dataRights.Contains(z.CODE_NO)).ToList();
+            return CacheSvc.LstSysCode[SysCodeType.DATA_RIGHT_TYPE].Where(z => dataRights.Contains(z.CODE_NO)).ToList();
         }
 
         private void loadSelected()
@@ -262,7 +261,7 @@ namespace SystemApp.ViewModels
                     var canvas = tbItem.Content as Canvas;
                     // Matching is done by Tag here, but by Name in getSelected. Both rely on the
                     // checkbox prefix given in loadOprtAndDR.
-                    var chbBoxs = canvas.Children.Where(z => ((z.GetValue(Control.TagProperty)).ToString() == "ckbOprt"));
+                    var chbBoxs = canvas.Children.Where(z => z.GetValue(Control.TagProperty).ToString() == "ckbOprt");
                     foreach (CheckBox chbBox in chbBoxs)
                     {
                         // "ckbOprt" is seven characters long, so the rest of the checkbox name is
@@ -273,7 +272,7 @@ namespace SystemApp.ViewModels
                         if (tmpOprtInRole == null) continue;
                         chbBox.IsChecked = true;
                         //设置已设权的数据权限
-                        var tmpCombox = canvas.Children.Where(z => (z.GetValue(Control.NameProperty)).ToString() == "cbxDataRight" + oprtCode).FirstOrDefault();
+                        var tmpCombox = canvas.Children.Where(z => z.GetValue(Control.NameProperty).ToString() == "cbxDataRight" + oprtCode).FirstOrDefault();
                         if (tmpCombox != null)
                         {
                             var cbx = tmpCombox as ComboBox;
@@ -302,7 +301,7 @@ namespace SystemApp.ViewModels
             foreach (TabItem tbItem in tab.Items)
             {
                 var canvas = tbItem.Content as Canvas;
-                var chbBoxs = canvas.Children.Where(z => ((z.GetValue(Control.NameProperty)).ToString().Contains("ckbOprt")));
+                var chbBoxs = canvas.Children.Where(z => z.GetValue(Control.NameProperty).ToString().Contains("ckbOprt"));
                 foreach (UIElement child in chbBoxs)
                 {
                     var chbBox = (CheckBox)child;
@@ -315,7 +314,7 @@ namespace SystemApp.ViewModels
                         // throws.
                         oprt.OPERATION_ID = lstOperation.Where(z => z.OPERATION_CODE == code).FirstOrDefault().OPERATION_ID;
                         oprt.ROLE_ID = roleId;
-                        var cbx = canvas.Children.Where(z => (z.GetValue(Control.NameProperty)).ToString() == "cbxDataRight" + code).FirstOrDefault();
+                        var cbx = canvas.Children.Where(z => z.GetValue(Control.NameProperty).ToString() == "cbxDataRight" + code).FirstOrDefault();
                         if (cbx != null)
                         {
                             var drCbx = cbx as ComboBox;
@@ -345,7 +344,7 @@ namespace SystemApp.ViewModels
             catch (Exception ex)
             {
                 IsBusy = false;
-                MessageBox.Show("操作出错:" + (ex.Message).ToString());
+                MessageBox.Show("操作出错:" + ex.Message);
             }
         }
 

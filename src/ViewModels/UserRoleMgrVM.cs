@@ -77,10 +77,9 @@ namespace SystemApp.ViewModels
         {
             if (!e.HasError)
             {
-                var lstTmp = e.Results.ToList();
                 // This becomes the baseline that MethodSave compares against. Its order is the
                 // service result order.
-                _lstUserRole = lstTmp.Select(z => z.ROLE_ID).ToList();
+                _lstUserRole = e.Results.Select(z => z.ROLE_ID).ToList();
                 loadUserRole();
             }
         }
@@ -141,22 +140,22 @@ namespace SystemApp.ViewModels
         /// </summary>
         private List<int> getUserRole()
         {
-            List<int> _lstTmp = new List<int>();
+            List<int> lstRoleId = new List<int>();
             foreach (T_ROLE item in _dataGrid.ItemsSource)
             {
                 FrameworkElement cell = _dataGrid.Columns[0].GetCellContent(item);
                 if (cell == null)
                 {
-                    if (_lstUserRole != null && _lstUserRole.Contains(item.ROLE_ID)) _lstTmp.Add(item.ROLE_ID);
+                    if (_lstUserRole != null && _lstUserRole.Contains(item.ROLE_ID)) lstRoleId.Add(item.ROLE_ID);
                     continue;
                 }
                 CheckBox cb = cell.FindName("cbChoice") as CheckBox;
                 if (cb != null && Convert.ToBoolean(cb.IsChecked))
                 {
-                    _lstTmp.Add(item.ROLE_ID);
+                    lstRoleId.Add(item.ROLE_ID);
                 }
             }
-            return _lstTmp;
+            return lstRoleId;
         }
 
         #endregion 方法
@@ -193,10 +192,10 @@ namespace SystemApp.ViewModels
 
         private void MethodSave()
         {
-            List<int> _lstTmp = getUserRole();
+            List<int> lstRoleId = getUserRole();
             // The comparison ignores order: a baseline of {3,1} and grid order {1,3} are no change.
             // Without a baseline (the user's roles did not load) nothing is saved.
-            if (_lstUserRole == null || _lstUserRole.OrderBy(z => z).SequenceEqual(_lstTmp.OrderBy(z => z)))
+            if (_lstUserRole == null || _lstUserRole.OrderBy(z => z).SequenceEqual(lstRoleId.OrderBy(z => z)))
             {
                 MessageBox.Show("没有需要保存的修改!");
                 return;
@@ -206,7 +205,7 @@ namespace SystemApp.ViewModels
                 IsBusy = true;
                 // The baseline is updated before the call, so a second save with no further change
                 // is reported as having nothing to save.
-                _lstUserRole = _lstTmp;
+                _lstUserRole = lstRoleId;
                 _svc.OprtUserRole(_userCurrent.USER_ID, _lstUserRole);
                 // The dialog closes right after the asynchronous call is issued, without waiting
                 // for the result.
@@ -214,7 +213,7 @@ namespace SystemApp.ViewModels
             }
             catch (Exception ex)
             {
-                MessageBox.Show("操作出错:" + ex.Message.ToString());
+                MessageBox.Show("操作出错:" + ex.Message);
             }
         }
 
