@@ -36,7 +36,7 @@ namespace SystemApp.Views
             {
                 // The cast throws if the sender is not a CheckBox or its state is indeterminate;
                 // the catch below reports it.
-                bool flg = (bool)(sender as CheckBox).IsChecked;
+                bool isChecked = (bool)(sender as CheckBox).IsChecked;
                 foreach (T_LOGGER obj in logDataGrid.ItemsSource)
                 {
                     // Only tick boxes whose cells currently exist are changed; unrealized rows
@@ -44,10 +44,10 @@ namespace SystemApp.Views
                     FrameworkElement cellContent = logDataGrid.Columns[0].GetCellContent(obj);
                     if (cellContent == null)
                         continue;
-                    var c = cellContent.FindName("cbChoice") as CheckBox;
-                    if (c != null)
+                    var cb = cellContent.FindName("cbChoice") as CheckBox;
+                    if (cb != null)
                     {
-                        c.IsChecked = flg;
+                        cb.IsChecked = isChecked;
                     }
                 }
 

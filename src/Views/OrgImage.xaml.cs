@@ -16,12 +16,12 @@ namespace SystemApp.Views
         /// for this view.
         /// </summary>
         [ImportingConstructor]
-        public OrgImage(OrgImageVM ViewModel)
+        public OrgImage(OrgImageVM viewModel)
         {
             InitializeComponent();
             if (!CommonSL.BaseViewModel.IsInDesignModeStatic)
             {
-                this.DataContext = ViewModel;
+                this.DataContext = viewModel;
             }
         }
     }

@@ -9,7 +9,7 @@ namespace SystemApp.Views
     public partial class OrgTree : UserControl
     {
         [ImportingConstructor]
-        public OrgTree(OrgTreeVM ViewModel)
+        public OrgTree(OrgTreeVM viewModel)
         {
             InitializeComponent();
             // The tree view goes into a static field shared by every OrgTreeVM, and the latest
@@ -17,7 +17,7 @@ namespace SystemApp.Views
             OrgTreeVM._treeView = treeView;
             if (!CommonSL.BaseViewModel.IsInDesignModeStatic)
             {
-                this.DataContext = ViewModel;
+                this.DataContext = viewModel;
             }
         }
     }

@@ -32,7 +32,7 @@ namespace SystemApp.Views
                 CheckBox chHeader = (CheckBox)sender;
                 // IsChecked is read through Value, which throws if the header box is ever in the
                 // null, three-state position; the catch below shows that error.
-                bool bl = chHeader.IsChecked.Value;
+                bool isChecked = chHeader.IsChecked.Value;
                 foreach (T_ROLE role in dataGrid.ItemsSource)
                 {
                     // Rows not currently drawn have no cell content and are skipped, so their
@@ -43,7 +43,7 @@ namespace SystemApp.Views
 
                     CheckBox cb = fe.FindName("cbChoice") as CheckBox;
                     if (null != cb)
-                        cb.IsChecked = bl;
+                        cb.IsChecked = isChecked;
                 }
             }
             catch (System.Exception ex)
