@@ -83,13 +83,11 @@ namespace SystemApp.ViewModels
             }
         }
 
-        TreeViewItem node;
-
         private void loadTreeView(ItemCollection items, List<T_ORG> lstLevelOrg)
         {
             foreach (var item in lstLevelOrg)
             {
-                node = new TreeViewItem();
+                var node = new TreeViewItem();
                 node.Header = item.ORG_NAME;
                 node.DataContext = item;
                 items.Add(node);
